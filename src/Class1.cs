@@ -61,14 +61,14 @@ namespace ClassLibrary1
                 str += model.size + "\r\n";
 
                 str += "ITEM: BOX BOUNDS ps ps ps\r\n";
-                str += (String)(model._x + " " + model.x_) + "\r\n";
-                str += (String)(model._y + " " + model.y_) + "\r\n";
-                str += (String)(model._z + " " + model.z_) + "\r\n";
+                str += model._x + " " + model.x_ + "\r\n";
+                str += model._y + " " + model.y_ + "\r\n";
+                str += model._z + " " + model.z_ + "\r\n";
 
                 str += "ITEM: ATOMS id type xs ys zs\r\n";
                 foreach (var item in model.Particles)
                 {
-                    str += (String)(item.id + " " + item.type + " " + item.R.X + " " + item.R.Y + " " + item.R.Z) + "\r\n";
+                    str += item.id + " " + item.type + " " + item.R.X + " " + item.R.Y + " " + item.R.Z + "\r\n";
                 }
                 // Commas are turned into dots so that cultures with a decimal comma still write
                 // numbers that parse. It depends on no field holding a real comma.
@@ -137,7 +137,7 @@ namespace ClassLibrary1
         public static Vector3D operator /(Vector3D v1, double a) //"/" Деление на число
         {
             Vector3D res = new Vector3D();
-            res.X = v1.X / a; ;
+            res.X = v1.X / a;
             res.Y = v1.Y / a;
             res.Z = v1.Z / a;
             return res;
@@ -233,7 +233,7 @@ namespace ClassLibrary1
                     double r = R - _model.Particles[j].D / 2 - _model.Particles[i].D / 2;
                     Vector3D e = v / v.norma();
                     double epsilon = Const.D, z = Const.a0;
-                    Vector3D F = 12 * epsilon / z * ((Math.Pow(z / r, 13) - Math.Pow(z / r, 7))) * e;
+                    Vector3D F = 12 * epsilon / z * (Math.Pow(z / r, 13) - Math.Pow(z / r, 7)) * e;
                     _model.Particles[i].V += -1.0 * F * (Const.dt) * (1.0 / _model.Particles[i].M);
                     _model.Particles[j].V += F * (Const.dt)*(1.0 / _model.Particles[j].M);
                 }
@@ -255,7 +255,7 @@ namespace ClassLibrary1
                     // The magnitude is 12*eps/z*((z/r)^13-(z/r)^7) on the surface gap r. It is
                     // zero at r=z and repulsive below that. For example, r=0.5 gives 12*(8192-128)
                     // = 96768. If r<=0 the value blows up or flips sign.
-                    Vector3D F = 12 * epsilon / z * ((Math.Pow(z / r, 13) - Math.Pow(z / r, 7))) * e;
+                    Vector3D F = 12 * epsilon / z * (Math.Pow(z / r, 13) - Math.Pow(z / r, 7)) * e;
                     // Velocities are changed at once from the force (an impulse of F*dt/M), so
                     // later pairs in the same step see the positions from the start of the step
                     // but velocities already updated.
@@ -270,8 +270,8 @@ namespace ClassLibrary1
                 Vector3D e2 = v2 / v2.norma();
                 // The wall uses a length scale of 0.2*a0, so its repulsion reaches less than a
                 // fifth of the way into the gap compared with the pair force.
-                double epsilon2 = Const.D, z2 = ((Const.a0)*0.2);
-                Vector3D F2 = 12 * epsilon2 / z2 * ((Math.Pow(z2 / r2, 13) - Math.Pow(z2 / r2, 7))) * e2;
+                double epsilon2 = Const.D, z2 = Const.a0 * 0.2;
+                Vector3D F2 = 12 * epsilon2 / z2 * (Math.Pow(z2 / r2, 13) - Math.Pow(z2 / r2, 7)) * e2;
                 _model.Particles[i].V += -1.0 * F2 * (Const.dt) * (1.0 / _model.Particles[i].M);
                 _model.Particles[n].V += F2 * (Const.dt) * (1.0 / _model.Particles[n].M);
             }
@@ -357,7 +357,7 @@ namespace ClassLibrary1
             id = Const.id_standart;
             type = Const.type_standart;
             R = new Vector3D(x, y, z);
-            F = F = new Vector3D();
+            F = new Vector3D();
             V = new Vector3D();
             M = Const.DefaultMass;
             D = Const.DefaultDiameter;
