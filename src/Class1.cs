@@ -54,8 +54,7 @@ namespace ClassLibrary1
         /// </summary>
         public void SaveCurrentConfiguration(WorkingModel model)
         {
-                string str = "";
-                str = "ITEM: TIMESTEP\r\n";
+                string str = "ITEM: TIMESTEP\r\n";
                 str += model.Time + "\r\n";
                 str += "ITEM: NUMBER OF ATOMS\r\n";
                 str += model.size + "\r\n";
@@ -72,8 +71,7 @@ namespace ClassLibrary1
                 }
                 // Commas are turned into dots so that cultures with a decimal comma still write
                 // numbers that parse. It depends on no field holding a real comma.
-                var replaced = str.Replace(",", ".");
-                System.IO.File.AppendAllText("WriteLine.txt", replaced);
+                System.IO.File.AppendAllText("WriteLine.txt", str.Replace(",", "."));
         }
     }
     public class Vector3D
@@ -331,8 +329,7 @@ namespace ClassLibrary1
             for (int i = 0; i < _model.size; i++)
             {
 
-                Particle p = _model.Particles[i];
-                Add(p);
+                Add(_model.Particles[i]);
             }
         }
 
