@@ -198,12 +198,12 @@ namespace ClassLibrary1
                 }
             // The impactor must be added last, because the integrator treats the final particle as
             // the wall.
-            Particle p_blue_th = new Particle(56, 59, -8.6);
-            p_blue_th.type = 2;
-            p_blue_th.D = 16 * Const.DefaultDiameter;
-            p_blue_th.M = 530 * Const.DefaultMass;
-            p_blue_th.V.Z = 3;
-            M.Add(p_blue_th);
+            Particle impactor = new Particle(56, 59, -8.6);
+            impactor.type = 2;
+            impactor.D = 16 * Const.DefaultDiameter;
+            impactor.M = 530 * Const.DefaultMass;
+            impactor.V.Z = 3;
+            M.Add(impactor);
             return M;
         }
     }
